@@ -1,0 +1,16 @@
+using Assets.BL;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class PlayerTilesController : MonoBehaviour
+{
+    // Use this for initialization
+    private void Start()
+    {
+    }
+
+    // Update is called once per frame
+    private void Update()
+    {
+    }
+}
