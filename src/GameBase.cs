@@ -111,7 +111,7 @@ public abstract class GameBase {
 			}
 			ret = true;
 			Players.Add(newPlayer);
-            if (OnPlayerChanged != null) OnPlayerChanged(this, new PlayerChangedEventArgs { reason = PlayerChangedEventArgs.changeType.add, player = newPlayer });
+            if (OnPlayerChanged != null) OnPlayerChanged(this, new PlayerChangedEventArgs { reason = PlayerChangedEventArgs.changeType.added, player = newPlayer });
 		}
 		return ret;
 	}
