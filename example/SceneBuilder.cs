@@ -1,0 +1,113 @@
+// The host's part: builds each scene of the Scenes enum from the game's own classes, as the Unity
+// scene would hold them (objects, components, the inspector's references, one button for each
+// public handler), with a language component holding the English text on each title.
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class SceneBuilder
+{
+    public static void RegisterAll()
+    {
+        Engine.Scenes[(int)Scenes.Start] = BuildStart;
+    }
+
+    /// <summary>What a scene prints beyond its controls.</summary>
+    internal static void ShowExtra(System.IO.TextWriter output)
+    {
+    }
+
+    internal static GameObject Ui(string name, Transform parent)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.transform.parent = parent;
+        return go;
+    }
+
+    internal static GameObject Panel(string name, Transform parent, bool active = true)
+    {
+        var go = Ui(name, parent);
+        go.SetActive(active);
+        return go;
+    }
+
+    /// <summary>A text holding the German text, with its English text on a language component.</summary>
+    internal static Text Label(string name, Transform parent, string de, string en = null)
+    {
+        var go = Ui(name, parent);
+        var text = go.AddComponent<Text>();
+        text.text = de;
+        if (en != null) go.AddComponent<language>().en = en;
+        return text;
+    }
+
+    internal static Button Button(string name, Transform parent, Action onClick, string de, string en)
+    {
+        var go = Ui(name, parent);
+        var button = go.AddComponent<Button>();
+        Label("Text", go.transform, de, en);
+        if (onClick != null) button.onClick.AddListener(onClick);
+        return button;
+    }
+
+    internal static Toggle Toggle(string name, Transform parent, string de, string en)
+    {
+        var go = Ui(name, parent);
+        var toggle = go.AddComponent<Toggle>();
+        Label("Label", go.transform, de, en);
+        return toggle;
+    }
+
+    internal static InputField Field(string name, Transform parent)
+    {
+        return Ui(name, parent).AddComponent<InputField>();
+    }
+
+    internal static Slider Slider(string name, Transform parent, float min, float max)
+    {
+        var slider = Ui(name, parent).AddComponent<Slider>();
+        slider.minValue = min;
+        slider.maxValue = max;
+        return slider;
+    }
+
+    /// <summary>Start (0): statistics, options, rules, language and the ways into the other scenes.</summary>
+    private static void BuildStart()
+    {
+        var canvas = Ui("Canvas", null);
+        var c = Ui("StartSceneController", canvas.transform).AddComponent<StartSceneController>();
+        Label("Title", canvas.transform, "Dreiecke legen", "Triangle tiles");
+        c.statistics = Label("Statistics", canvas.transform, string.Empty);
+        c.textFree = Label("TextFree", canvas.transform, "kostenlose Version", "free version").gameObject;
+        c.rotatingTile = new GameObject("RotatingTile");
+        c.rotatingTile.AddComponent<SpriteRenderer>().sprite = new Sprite();
+
+        Button("StartSolo", canvas.transform, c.StartSolo, "Solo spielen", "Play solo");
+        Button("StartNetwork", canvas.transform, c.StartNetwork, "Netzwerkspiel", "Network game");
+        Button("LoadLogin", canvas.transform, c.LoadLogin, "Anmelden", "Log in");
+        Button("ShowOptions", canvas.transform, c.ShowOptions, "Optionen", "Options");
+        Button("ShowRules", canvas.transform, c.ShowRules, "Regeln", "Rules");
+        Button("OnButton_SwitchLanguage", canvas.transform, c.OnButton_SwitchLanguage, "English", "Deutsch");
+        Button("EndGame", canvas.transform, c.EndGame, "Beenden", "Quit");
+
+        var options = Panel("OptionsPanel", canvas.transform, false);
+        c.options = options;
+        Label("OptionsTitle", options.transform, "Optionen", "Options");
+        c.DrawRestriction = Toggle("DrawRestriction", options.transform, "Ziehen nur ohne Zug", "Draw only without a move");
+        c.HideImpossibleTiles = Toggle("HideImpossibleTiles", options.transform, "Unmögliche Felder ausblenden", "Hide impossible cells");
+        c.ShowPossibleTiles = Toggle("ShowPossibleTiles", options.transform, "Mögliche Felder zeigen", "Show possible cells");
+        c.UseSound = Toggle("UseSound", options.transform, "Ton", "Sound");
+        c.toggleEnd200 = Toggle("toggleEnd200", options.transform, "Ende bei 200", "End at 200");
+        c.toggleEnd300 = Toggle("toggleEnd300", options.transform, "Ende bei 300", "End at 300");
+        c.toggleEnd400 = Toggle("toggleEnd400", options.transform, "Ende bei 400", "End at 400");
+        Button("HideOptions", options.transform, c.HideOptions, "Schließen", "Close");
+
+        var rules = Panel("RulesPanel", canvas.transform, false);
+        c.rules = rules;
+        Label("RulesTitle", rules.transform, "Spielregeln", "Rules");
+        Label("RulesText", rules.transform,
+            "Lege deine Steine so an, dass die Zahlen an den Kanten passen. Sechseck +60, Brücke +30.",
+            "Place your tiles so that the numbers on touching edges match. Hexagon +60, bridge +30.");
+        Button("HideRules", rules.transform, c.HideRules, "Schließen", "Close");
+    }
+}
