@@ -1,0 +1,35 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Runs the example's host on the engine's clock, fast: frames of 50 ms without sleeping.</summary>
+internal class TestHost
+{
+    public readonly StringWriter Output = new StringWriter();
+    public readonly Host Host;
+
+    public TestHost(int seed = 1)
+    {
+        Host = new Host(Output);
+        Host.Start();
+        Random.InitState(seed);
+        Frames(1);
+    }
+
+    /// <summary>Runs the actions one after another, each followed by the frames it needs.</summary>
+    public string Run(params string[] lines)
+    {
+        Output.GetStringBuilder().Clear();
+        foreach (var line in lines) Host.Enqueue(line);
+        while (!Host.Idle && !Host.Finished) Host.Step(0.05f);
+        Frames(2);
+        return Output.ToString();
+    }
+
+    public void Frames(int count)
+    {
+        for (int i = 0; i < count && !Host.Finished; i++) Host.Step(0.05f);
+    }
+}
