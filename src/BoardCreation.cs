@@ -45,6 +45,8 @@ public class BoardCreation : MonoBehaviour {
             objectToInstantiate = Instantiate(BoardTileDown) as BoardTile;
         }
 
+        objectToInstantiate.Row = row;
+        objectToInstantiate.Column = column;
         objectToInstantiate.transform.parent = gameObject.transform;
 
         float width = gameObject.transform.lossyScale.x;
