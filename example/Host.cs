@@ -1,5 +1,6 @@
 // The host's part: runs the engine's frames and takes a user's actions as lines:
-// click BUTTON, type FIELD TEXT, toggle TOGGLE on|off, slide SLIDER VALUE, wait SECONDS, show, quit.
+// click BUTTON, type FIELD TEXT, toggle TOGGLE on|off, slide SLIDER VALUE, drag TILE ROW COLUMN,
+// drag TILE slot N, wait SECONDS, show, quit.
 // A control is named by its object's name or by the text on it.
 using System;
 using System.Collections.Generic;
@@ -45,7 +46,7 @@ public class Host
             Finished = true;
             return;
         }
-        if (Time.time >= waitUntil && commands.Count > 0) Execute(commands.Dequeue());
+        if (Time.time >= waitUntil && commands.Count > 0 && Engine.LoadedFrame != Engine.FrameCount) Execute(commands.Dequeue());
     }
 
     public bool Idle
@@ -66,6 +67,7 @@ public class Host
             case "slide": Slide(rest); break;
             case "wait": waitUntil = Time.time + float.Parse(rest, CultureInfo.InvariantCulture); break;
             case "show": Show(); break;
+            case "drag": GameScene.Drag(rest, output); break;
             case "quit": Finished = true; break;
             default: output.WriteLine("unknown action: " + line); break;
         }

@@ -10,11 +10,14 @@ public static class SceneBuilder
     public static void RegisterAll()
     {
         Engine.Scenes[(int)Scenes.Start] = BuildStart;
+        Engine.Scenes[(int)Scenes.PlaySolo] = BuildPlaySolo;
+        Engine.Scenes[(int)Scenes.Game] = GameScene.Build;
     }
 
     /// <summary>What a scene prints beyond its controls.</summary>
     internal static void ShowExtra(System.IO.TextWriter output)
     {
+        if (Engine.LoadedLevel == (int)Scenes.Game) GameScene.Show(output);
     }
 
     internal static GameObject Ui(string name, Transform parent)
@@ -109,5 +112,20 @@ public static class SceneBuilder
             "Lege deine Steine so an, dass die Zahlen an den Kanten passen. Sechseck +60, Brücke +30.",
             "Place your tiles so that the numbers on touching edges match. Hexagon +60, bridge +30.");
         Button("HideRules", rules.transform, c.HideRules, "Schließen", "Close");
+    }
+
+    /// <summary>PlaySolo (1): the player's name and the number of computer opponents.</summary>
+    private static void BuildPlaySolo()
+    {
+        var canvas = Ui("Canvas", null);
+        var c = Ui("StartSceneController", canvas.transform).AddComponent<StartSceneController>();
+        Label("Title", canvas.transform, "Solospiel", "Solo game");
+        Label("NameLabel", canvas.transform, "Dein Name", "Your name");
+        c.PlayerName = Field("PlayerName", canvas.transform);
+        c.slider = Slider("ComputerPlayers", canvas.transform, 1, 4);
+        c.slider.onValueChanged.AddListener(c.OnComputerAmountChanged);
+        c.amountComputer = Label("AmountComputer", canvas.transform, string.Empty);
+        Button("StartGame", canvas.transform, c.StartGame, "Spiel starten", "Start game");
+        Button("LoadStart", canvas.transform, c.LoadStart, "Zurück", "Back");
     }
 }

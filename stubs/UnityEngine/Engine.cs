@@ -41,6 +41,8 @@ namespace UnityEngine
 
         public static int FrameCount { get; private set; }
         public static int LoadedLevel { get; private set; } = -1;
+        /// <summary>The frame at whose end the scene was loaded: its Start runs in the next one.</summary>
+        public static int LoadedFrame { get; private set; }
         public static bool QuitRequested { get; internal set; }
         internal static int? pendingLevel;
         internal static bool Loading;
@@ -78,6 +80,7 @@ namespace UnityEngine
             repeating.Clear();
             touching.Clear();
             LoadedLevel = index;
+            LoadedFrame = FrameCount;
             Loading = true;
             try { if (Scenes.TryGetValue(index, out Action build)) build(); }
             finally { Loading = false; }
