@@ -12,6 +12,8 @@ public static class SceneBuilder
         Engine.Scenes[(int)Scenes.Start] = BuildStart;
         Engine.Scenes[(int)Scenes.PlaySolo] = BuildPlaySolo;
         Engine.Scenes[(int)Scenes.Game] = GameScene.Build;
+        Engine.Scenes[(int)Scenes.Login] = BuildLogin;
+        Engine.Scenes[(int)Scenes.Register] = BuildRegister;
     }
 
     /// <summary>What a scene prints beyond its controls.</summary>
@@ -127,5 +129,37 @@ public static class SceneBuilder
         c.amountComputer = Label("AmountComputer", canvas.transform, string.Empty);
         Button("StartGame", canvas.transform, c.StartGame, "Spiel starten", "Start game");
         Button("LoadStart", canvas.transform, c.LoadStart, "Zurück", "Back");
+    }
+
+    /// <summary>Login (4): id, password, keep logged on, and the way to registration.</summary>
+    private static void BuildLogin()
+    {
+        var canvas = Ui("Canvas", null);
+        var c = Ui("LoginController", canvas.transform).AddComponent<LoginController>();
+        Label("Title", canvas.transform, "Anmelden", "Log in");
+        c.inputId = Field("inputId", canvas.transform);
+        c.inputPassword = Field("inputPassword", canvas.transform);
+        c.keepLogon = Toggle("keepLogon", canvas.transform, "Angemeldet bleiben", "Keep me logged in");
+        c.textStatus = Label("textStatus", canvas.transform, string.Empty);
+        Button("Login", canvas.transform, c.Login, "Anmelden", "Log in");
+        Button("Register", canvas.transform, c.Register, "Registrieren", "Register");
+        Button("LoadStart", canvas.transform, c.LoadStart, "Zurück", "Back");
+        Button("EndGame", canvas.transform, c.EndGame, "Beenden", "Quit");
+    }
+
+    /// <summary>Register (5): id, password, screen name and e-mail.</summary>
+    private static void BuildRegister()
+    {
+        var canvas = Ui("Canvas", null);
+        var c = Ui("RegistrationController", canvas.transform).AddComponent<RegistrationController>();
+        Label("Title", canvas.transform, "Registrieren", "Register");
+        c.inputId = Field("inputId", canvas.transform);
+        c.inputPassword = Field("inputPassword", canvas.transform);
+        c.inputScreenName = Field("inputScreenName", canvas.transform);
+        c.inputEmail = Field("inputEmail", canvas.transform);
+        c.textStatus = Label("textStatus", canvas.transform, string.Empty);
+        Button("Register", canvas.transform, c.Register, "Registrieren", "Register");
+        Button("LoadLogin", canvas.transform, c.LoadLogin, "Zurück", "Back");
+        Button("EndGame", canvas.transform, c.EndGame, "Beenden", "Quit");
     }
 }

@@ -40,7 +40,7 @@ public class LoginController : MonoBehaviour {
 
     IEnumerator Action()
     {
-        string saltedinputPassword = "SALT_PLACEHOLDER" + inputPassword.text;
+        string saltedinputPassword = "<PASSWORD_SALT>" + inputPassword.text;
         string encryptedPassword = DESEncryption.Md5Sum(saltedinputPassword);
 
         Debug.Log("used md5");

@@ -1,4 +1,7 @@
+using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -12,9 +15,10 @@ internal class TestHost
 
     public TestHost(int seed = 1)
     {
+        Console.SetOut(Output);
         Host = new Host(Output);
         Host.Start();
-        Random.InitState(seed);
+        UnityEngine.Random.InitState(seed);
         Frames(1);
     }
 
@@ -26,6 +30,19 @@ internal class TestHost
         while (!Host.Idle && !Host.Finished) Host.Step(0.05f);
         Frames(2);
         return Output.ToString();
+    }
+
+    /// <summary>Runs the actions, then frames in real time (for HTTP) until the condition holds; false after 10 s.</summary>
+    public bool RunUntil(Func<bool> condition, params string[] lines)
+    {
+        Run(lines);
+        var clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed.TotalSeconds < 10)
+        {
+            Host.Step(0.05f);
+            Thread.Sleep(2);
+        }
+        return condition();
     }
 
     public void Frames(int count)
