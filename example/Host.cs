@@ -84,7 +84,8 @@ public class Host
     {
         var all = Engine.SceneObjects().Where(o => o.activeInHierarchy).Select(o => o.GetComponent<T>()).Where(c => c != null).ToList();
         return all.FirstOrDefault(c => string.Equals(c.name, name, StringComparison.OrdinalIgnoreCase))
-            ?? all.FirstOrDefault(c => string.Equals(LabelOf(c), name, StringComparison.OrdinalIgnoreCase));
+            ?? all.FirstOrDefault(c => string.Equals(LabelOf(c), name, StringComparison.OrdinalIgnoreCase))
+            ?? all.FirstOrDefault(c => LabelOf(c) != null && string.Equals(LabelOf(c).Split('\t')[0], name, StringComparison.OrdinalIgnoreCase));
     }
 
     private T FindOrSay<T>(string name) where T : Component
@@ -154,7 +155,9 @@ public class Host
         if (button != null)
         {
             bool clickable = button.interactable && button.enabled;
-            output.WriteLine(indent + "button " + go.name + " \"" + LabelOf(button) + "\"" + (clickable ? "" : " (can't be clicked)"));
+            var icons = go.transform.Cast<Transform>().Skip(1).Where(t => t.gameObject.activeSelf).Select(t => t.name).ToList();
+            output.WriteLine(indent + "button " + go.name + " \"" + LabelOf(button).Replace("\t", "  ") + "\"" + (clickable ? "" : " (can't be clicked)")
+                + (icons.Count > 0 ? " [" + string.Join(", ", icons) + "]" : ""));
         }
         else if (toggle != null)
         {

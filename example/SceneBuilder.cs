@@ -11,6 +11,7 @@ public static class SceneBuilder
     {
         Engine.Scenes[(int)Scenes.Start] = BuildStart;
         Engine.Scenes[(int)Scenes.PlaySolo] = BuildPlaySolo;
+        Engine.Scenes[(int)Scenes.PlayNetwork] = BuildPlayNetwork;
         Engine.Scenes[(int)Scenes.Game] = GameScene.Build;
         Engine.Scenes[(int)Scenes.Login] = BuildLogin;
         Engine.Scenes[(int)Scenes.Register] = BuildRegister;
@@ -161,5 +162,46 @@ public static class SceneBuilder
         Button("Register", canvas.transform, c.Register, "Registrieren", "Register");
         Button("LoadLogin", canvas.transform, c.LoadLogin, "Zurück", "Back");
         Button("EndGame", canvas.transform, c.EndGame, "Beenden", "Quit");
+    }
+
+    /// <summary>The master server's game type, as the inspector sets it on PHPMasterServerConnect.</summary>
+    internal const string GameType = "TriangleTilesNetworkGame";
+
+    /// <summary>PlayNetwork (2): host a game with its rules, or join one from the server list.</summary>
+    private static void BuildPlayNetwork()
+    {
+        var controllerObject = new GameObject("NetworkController");
+        var c = controllerObject.AddComponent<NetworkController>();
+        controllerObject.AddComponent<PHPMasterServerConnect>().gameType = GameType;
+        controllerObject.AddComponent<NetworkView>();
+        var canvas = Ui("Canvas", null);
+        var start = Ui("StartSceneController", canvas.transform).AddComponent<StartSceneController>();
+        Label("Title", canvas.transform, "Netzwerkspiel", "Network game");
+        c.PlayerName = Field("PlayerName", canvas.transform);
+        c.PlayerName.onEndEdit.AddListener(c.UpdateRegUserName);
+        c.slider = Slider("slider", canvas.transform, 1, 4);
+        c.toggleDrawRestriction = Toggle("toggleDrawRestriction", canvas.transform, "Ziehen nur ohne Zug", "Draw only without a move");
+        c.toggleHideImpossibleTiles = Toggle("toggleHideImpossibleTiles", canvas.transform, "Unmögliche Felder ausblenden", "Hide impossible cells");
+        c.toggleShowPossibleTiles = Toggle("toggleShowPossibleTiles", canvas.transform, "Mögliche Felder zeigen", "Show possible cells");
+        c.toggleEnd200 = Toggle("toggleEnd200", canvas.transform, "Ende bei 200", "End at 200");
+        c.toggleEnd300 = Toggle("toggleEnd300", canvas.transform, "Ende bei 300", "End at 300");
+        c.toggleEnd400 = Toggle("toggleEnd400", canvas.transform, "Ende bei 400", "End at 400");
+        c.buttonCreateGame = Button("buttonCreateGame", canvas.transform, c.StartServer, "Spiel erstellen", "Create game");
+        Button("RefreshHostList", canvas.transform, c.RefreshHostList, "Aktualisieren", "Refresh");
+        Button("StartNetwork", canvas.transform, c.StartNetwork, "Anmelden", "Log in");
+        Button("LoadStart", canvas.transform, start.LoadStart, "Zurück", "Back");
+
+        var scroll = Ui("ServerList", canvas.transform);
+        scroll.AddComponent<ScrollRect>();
+        c.PanelNetworkServerList = Ui("PanelNetworkServerList", scroll.transform);
+        c.ServerItem = Engine.Prefab(() =>
+        {
+            var item = Ui("ServerItem", null);
+            item.AddComponent<Button>();
+            Ui("Text", item.transform).AddComponent<Text>();
+            foreach (var icon in new[] { "Icon200", "Icon300", "Icon400", "IconDrawRestriction", "IconShowPossibleTiles", "IconHideImpossibleTiles" })
+                Ui(icon, item.transform);
+            return item;
+        });
     }
 }

@@ -12,13 +12,14 @@ internal class RulesBoard
     public readonly GameSolo Game;
     public readonly PlayerBase Player;
     public readonly Dictionary<string, TilesController> Tiles;
+    public readonly GameController Scene;
 
     public RulesBoard(params string[] pool)
     {
         Engine.Reset();
         SceneBuilder.RegisterAll();
         Engine.LoadScene(3);
-        var c = Object.FindObjectOfType<GameController>();
+        var c = Scene = Object.FindObjectOfType<GameController>();
         c.enabled = false;
         Engine.Frame(0.05f);
         Tiles = Engine.SceneObjects().Select(o => o.GetComponent<TilesController>()).Where(t => t != null).ToDictionary(t => t.name);

@@ -14,17 +14,17 @@ public class SoloGameTests
         return t;
     }
 
-    private static GameController Controller()
+    internal static GameController Controller()
     {
         return Object.FindObjectOfType<GameController>();
     }
 
-    private static int TilesOnBoard()
+    internal static int TilesOnBoard()
     {
         return Controller().boardTiles.Count(b => b.transform.childCount > 0);
     }
 
-    private static TilesController[] Hand()
+    internal static TilesController[] Hand()
     {
         var area = Controller().PlayersTileArea.transform;
         return Enumerable.Range(0, area.childCount).Select(i => GameScene.InSlot(area.GetChild(i))).Where(x => x != null).ToArray();
@@ -50,7 +50,7 @@ public class SoloGameTests
         }
     }
 
-    private static GameBase Game()
+    internal static GameBase Game()
     {
         return (GameBase)typeof(GameController).GetField("gameBL", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Controller());
     }
@@ -128,7 +128,7 @@ public class SoloGameTests
     }
 
     /// <summary>Drags the first hand tile that fits a free cell there; the tile placed, or null.</summary>
-    private static TilesController TryPlace(TestHost t)
+    internal static TilesController TryPlace(TestHost t)
     {
         foreach (var cell in Controller().boardTiles.Where(b => b.gameObject.activeSelf && b.transform.childCount == 0).ToList())
         {

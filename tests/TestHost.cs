@@ -32,12 +32,15 @@ internal class TestHost
         return Output.ToString();
     }
 
-    /// <summary>Runs the actions, then frames in real time (for HTTP) until the condition holds; false after 10 s.</summary>
+    /// <summary>Seconds of real time that RunUntil waits at most.</summary>
+    public double Limit = 10;
+
+    /// <summary>Runs the actions, then frames in real time (for HTTP and other copies) until the condition holds, or false.</summary>
     public bool RunUntil(Func<bool> condition, params string[] lines)
     {
         Run(lines);
         var clock = Stopwatch.StartNew();
-        while (!condition() && clock.Elapsed.TotalSeconds < 10)
+        while (!condition() && clock.Elapsed.TotalSeconds < Limit)
         {
             Host.Step(0.05f);
             Thread.Sleep(2);

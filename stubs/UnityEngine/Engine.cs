@@ -105,7 +105,7 @@ namespace UnityEngine
             FrameCount = 0;
             Time.time = 0;
             Time.deltaTime = 0;
-            Network.Disconnect();
+            Network.Reset();
             PlayerPrefs.Load(Environment.GetEnvironmentVariable("PLAYERPREFS_FILE"));
         }
 
@@ -226,10 +226,11 @@ namespace UnityEngine
             {
                 m.Invoke(c, args);
             }
-            catch (TargetInvocationException e)
+            catch (Exception e)
             {
-                Errors.Add(e.InnerException);
-                Console.Error.WriteLine(e.InnerException);
+                Exception error = e is TargetInvocationException ? e.InnerException : e;
+                Errors.Add(error);
+                Console.Error.WriteLine(error);
             }
             return true;
         }
