@@ -74,7 +74,7 @@ public class NetworkGameTests : IDisposable
         Assert.True(host.RunUntil(() => server.Requests.Any(r => r.StartsWith("registerhost.php"))));
 
         var copy = StartCopy("wait 1", "click StartNetwork", "type PlayerName Bob", "wait 8", "show", "click Alice",
-            "wait 4", "show", "wait 6", "show", "quit");
+            "wait 8", "show", "click buttonContinue", "wait 5", "show", "click GoBack", "wait 1", "show", "quit");
         UnityEngine.Random.InitState(1);
         Assert.True(host.RunUntil(() => Engine.LoadedLevel == 3 && SoloGameTests.Controller().boardTiles != null && SoloGameTests.TilesOnBoard() == 1));
         var game = SoloGameTests.Game();
@@ -85,26 +85,109 @@ public class NetworkGameTests : IDisposable
 
         TilesController placed;
         while ((placed = SoloGameTests.TryPlace(host)) == null) host.Run("click DrawPlayerTile");
-        host.RunUntil(() => game.CurrentPlayer.Name == "Bob");
-        Assert.True(host.RunUntil(() => copy.HasExited));
-        string seen = copy.StandardOutput.ReadToEnd();
+        string placedValues = Values(placed);
+        Assert.True(host.RunUntil(() => game.CurrentPlayer.Name == "Bob"));
+        int[] scores = game.Players.Select(p => p.Score).ToArray();
+        int[] tiles = game.Players.Select(p => p.GetTilesCount()).ToArray();
 
-        string[] shows = seen.Split("== scene ");
+        var controller = SoloGameTests.Controller();
+        controller.EndGame();
+        Assert.False(controller.buttonContinue.enabled);
+        Assert.True(host.RunUntil(() => controller.buttonContinue.enabled));
+        host.Run("click buttonContinue");
+        Assert.False(controller.EndRound.activeSelf);
+        Assert.Equal(1, SoloGameTests.TilesOnBoard());
+        string secondOpening = Values(controller.boardTileStart.transform.GetChild(0).GetComponent<TilesController>());
+
+        Assert.True(host.RunUntil(() => copy.HasExited));
+        string[] shows = copy.StandardOutput.ReadToEnd().Split("== scene ");
         Assert.Contains("ServerItem(Clone) \"Alice  player: 1/2\" [Icon200, IconShowPossibleTiles]", shows[1]);
         Assert.StartsWith("Game", shows[2]);
-        string opening = Values(SoloGameTests.Controller().boardTileStart.transform.GetChild(0).GetComponent<TilesController>());
-        Assert.Contains(opening, shows[2]);
-        Assert.Contains("turn: Bob: ", shows[3]);
-        Assert.Contains(Values(placed), shows[3]);
-        Assert.Contains("text ScoreComputer1: \"Alice: " + game.Players[0].Score + " | Tiles: " + game.Players[0].GetTilesCount() + "\"", shows[3]);
-        Assert.Contains("text ScoreHuman: \"Bob: " + game.Players[1].Score + " | Tiles: " + game.Players[1].GetTilesCount() + "\" (white)", shows[3]);
+        Assert.Contains("turn: Bob: ", shows[2]);
+        Assert.Contains(placedValues, shows[2]);
+        Assert.Contains("text ScoreComputer1: \"Alice: " + scores[0] + " | Tiles: " + tiles[0] + "\"", shows[2]);
+        Assert.Contains("text ScoreHuman: \"Bob: " + scores[1] + " | Tiles: " + tiles[1] + "\" (white)", shows[2]);
+        Assert.Contains("[EndRound]", shows[2]);
+        Assert.Contains("text PlayerScore0: \"" + scores[1] + "\"", shows[2]);
+        Assert.DoesNotContain("[EndRound]", shows[3]);
+        Assert.Contains(secondOpening, shows[3]);
 
-        host.Run("wait 0.5");
-        Assert.True(SoloGameTests.Controller().networkError.activeSelf);
+        Assert.StartsWith("PlayNetwork", shows[4]);
+        Assert.True(controller.networkError.activeSelf);
+        Assert.False(Network.isServer);
     }
 
     private static string Values(TilesController t)
     {
         return "" + t.GetValueA() + t.GetValueB() + t.GetValueC();
+    }
+
+    private void RegisterHost(string gameType, string gameName, int port, int connected, int limit)
+    {
+        using var client = new HttpClient();
+        var form = new FormUrlEncodedContent(new Dictionary<string, string>
+        {
+            ["gameType"] = gameType, ["gameName"] = gameName, ["comment"] = "", ["port"] = port.ToString(),
+            ["connectedPlayers"] = connected.ToString(), ["playerLimit"] = limit.ToString()
+        });
+        client.PostAsync(url + "/registerhost.php", form).Result.EnsureSuccessStatusCode();
+    }
+
+    [Fact]
+    public void ServerListShowsTheOpenGamesOfTheGameTypeWithTheirRules()
+    {
+        var t = new TestHost();
+        Assert.True(t.RunUntil(() => Secure("InternalUserId") != ""));
+        string own = Secure("InternalUserId");
+        int closedPort = WebTests.FreePort();
+        RegisterHost(SceneBuilder.GameType, "9|Carol|3|300|1|1|0", closedPort, 1, 3);
+        RegisterHost(SceneBuilder.GameType, own + "|Me|2|400|0|0|1", 25002, 1, 2);
+        RegisterHost(SceneBuilder.GameType, "8|Full|2|200|0|0|0", 25003, 2, 2);
+        RegisterHost("another game", "7|Other|2|200|0|0|0", 25004, 1, 2);
+
+        t.Run("click StartNetwork");
+        var profile = UnityEngine.Object.FindObjectOfType<PHPMasterServerConnect>();
+        Assert.True(t.RunUntil(() => profile.PollHostList() != null && t.Host.Find<Button>("Carol") != null));
+
+        Assert.Equal(new[] { "Carol", "Full", "Me" }, profile.PollHostList().Select(h => h.gameName.Split('|')[1]).OrderBy(n => n));
+        Assert.Equal(new[] { "127.0.0.1" }, profile.PollHostList().First(h => h.gameName.Contains("Carol")).ip);
+        string shown = t.Run("show");
+        Assert.Contains("button ServerItem(Clone) \"Carol  player: 1/3\" [Icon300, IconDrawRestriction, IconHideImpossibleTiles]", shown);
+        Assert.Contains("button ServerItem(Clone) \"Me  player: 1/2\" (can't be clicked) [Icon400, IconShowPossibleTiles]", shown);
+        Assert.DoesNotContain("Full", shown);
+
+        Assert.True(t.RunUntil(() => t.Output.ToString().Contains("FailedToConnecet"), "click Carol"));
+        Assert.Equal((1, 1, 0, 1, 0), (PlayerPrefs.GetInt("DrawRestrictionRPC"), PlayerPrefs.GetInt("HideImpossibleTilesRPC"),
+            PlayerPrefs.GetInt("ShowPossibleTilesRPC"), PlayerPrefs.GetInt("toggleEnd300RPC"), PlayerPrefs.GetInt("toggleEnd200RPC")));
+    }
+
+    [Fact]
+    public void TheHostPassesTheTurnRoundTheTableAndAClientNever()
+    {
+        var b = new RulesBoard();
+        foreach (var t in b.Tiles.Values) t.Reset();
+        var serverGame = new GameServer(null, b.Scene.PlayersTileArea, b.Tiles.Values.ToList(), b.Scene.boardTiles);
+        var clientGame = new GameClient(null, b.Scene.PlayersTileArea, b.Tiles.Values.ToList(), b.Scene.boardTiles);
+        foreach (var game in new GameBase[] { serverGame, clientGame })
+        {
+            foreach (var name in new[] { "A", "B", "C" }) game.AddPlayer(name, name, name == "A", name != "A");
+            int i = 0;
+            foreach (var p in game.Players)
+            {
+                p.ScoreCountText = b.Scene.ScoreCountTextHuman;
+                p.AddTile(b.Tiles.Values.ElementAt(i++));
+            }
+            game.CurrentPlayer = game.Players[1];
+        }
+
+        var order = new List<string>();
+        for (int i = 0; i < 3; i++)
+        {
+            serverGame.SwitchNextPlayer();
+            clientGame.SwitchNextPlayer();
+            order.Add(serverGame.CurrentPlayer.Name);
+            Assert.Equal("B", clientGame.CurrentPlayer.Name);
+        }
+        Assert.Equal(new[] { "C", "A", "B" }, order);
     }
 }
