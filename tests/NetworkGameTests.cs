@@ -115,6 +115,7 @@ public class NetworkGameTests : IDisposable
         Assert.StartsWith("PlayNetwork", shows[4]);
         Assert.True(controller.networkError.activeSelf);
         Assert.False(Network.isServer);
+        Assert.Empty(Engine.Errors);
     }
 
     private static string Values(TilesController t)
