@@ -124,7 +124,8 @@ public static class GameScene
         return Engine.SceneObjects().Select(o => o.GetComponent<TilesController>()).Where(t => t != null && t.gameObject.activeInHierarchy).ToArray();
     }
 
-    private static string Values(TilesController t)
+    /// <summary>A tile's three values as they lie now, e.g. "504".</summary>
+    internal static string Values(TilesController t)
     {
         return "" + t.GetValueA() + t.GetValueB() + t.GetValueC();
     }

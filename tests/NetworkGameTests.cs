@@ -85,7 +85,7 @@ public class NetworkGameTests : IDisposable
 
         TilesController placed;
         while ((placed = SoloGameTests.TryPlace(host)) == null) host.Run("click DrawPlayerTile");
-        string placedValues = Values(placed);
+        string placedValues = GameScene.Values(placed);
         Assert.True(host.RunUntil(() => game.CurrentPlayer.Name == "Bob"));
         int[] scores = game.Players.Select(p => p.Score).ToArray();
         int[] tiles = game.Players.Select(p => p.GetTilesCount()).ToArray();
@@ -97,7 +97,7 @@ public class NetworkGameTests : IDisposable
         host.Run("click buttonContinue");
         Assert.False(controller.EndRound.activeSelf);
         Assert.Equal(1, SoloGameTests.TilesOnBoard());
-        string secondOpening = Values(controller.boardTileStart.transform.GetChild(0).GetComponent<TilesController>());
+        string secondOpening = GameScene.Values(controller.boardTileStart.transform.GetChild(0).GetComponent<TilesController>());
 
         Assert.True(host.RunUntil(() => copy.HasExited));
         string[] shows = copy.StandardOutput.ReadToEnd().Split("== scene ");
@@ -116,11 +116,6 @@ public class NetworkGameTests : IDisposable
         Assert.True(controller.networkError.activeSelf);
         Assert.False(Network.isServer);
         Assert.Empty(Engine.Errors);
-    }
-
-    private static string Values(TilesController t)
-    {
-        return "" + t.GetValueA() + t.GetValueB() + t.GetValueC();
     }
 
     private void RegisterHost(string gameType, string gameName, int port, int connected, int limit)
