@@ -74,11 +74,7 @@ namespace UnityEngine
         /// <summary>Destroys the scene's objects and builds the scene registered under the index.</summary>
         public static void LoadScene(int index)
         {
-            pendingLevel = null;
-            foreach (var go in objects.ToList()) go.DestroyTree();
-            routines.Clear();
-            repeating.Clear();
-            touching.Clear();
+            ClearScene();
             LoadedLevel = index;
             LoadedFrame = FrameCount;
             Loading = true;
@@ -91,15 +87,21 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Clears the scene and every piece of engine state, for a fresh run.</summary>
-        public static void Reset()
+        /// <summary>Destroys the scene's objects with their coroutines, invokes, touching colliders and pending load.</summary>
+        private static void ClearScene()
         {
+            pendingLevel = null;
             foreach (var go in objects.ToList()) go.DestroyTree();
             routines.Clear();
             repeating.Clear();
             touching.Clear();
+        }
+
+        /// <summary>Clears the scene and every piece of engine state, for a fresh run.</summary>
+        public static void Reset()
+        {
+            ClearScene();
             Errors.Clear();
-            pendingLevel = null;
             LoadedLevel = -1;
             QuitRequested = false;
             FrameCount = 0;
@@ -212,7 +214,7 @@ namespace UnityEngine
             }
         }
 
-        internal static void Deactivate(GameObject go)
+        internal static void Deactivate()
         {
             routines.RemoveAll(r => !r.owner.gameObject.activeInHierarchy);
         }

@@ -105,7 +105,7 @@ namespace UnityEngine
             if (active == value) return;
             active = value;
             if (value && activeInHierarchy) Engine.Activate(this);
-            if (!value) Engine.Deactivate(this);
+            if (!value) Engine.Deactivate();
         }
 
         public T AddComponent<T>() where T : Component
