@@ -436,7 +436,11 @@ public class GameController : MonoBehaviour
 
     public void DrawPlayerTile()
     {
-        gameBL.DrawPlayerTile();
+        // Kann der Client weder ziehen noch legen, gibt er den Zug über den Server ab
+        if (!gameBL.DrawPlayerTile() && Network.isClient && gameBL.CurrentPlayer.Human && !gameBL.CurrentPlayer.DoTurn(gameBL, true))
+        {
+            networkView.RPC("SwitchNextPlayerNetwork", RPCMode.Server);
+        }
         if (Network.isServer)
         {
             networkView.RPC("SetPlayerScoreNetwork", RPCMode.Others, gameBL.CurrentPlayer.Name, gameBL.CurrentPlayer.Score);

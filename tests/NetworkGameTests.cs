@@ -15,6 +15,7 @@ public class NetworkGameTests : IDisposable
     private readonly GameWebServer server;
     private readonly string url;
     private readonly List<string> files = new List<string>();
+    private readonly List<Process> copies = new List<Process>();
 
     public NetworkGameTests()
     {
@@ -29,6 +30,7 @@ public class NetworkGameTests : IDisposable
 
     public void Dispose()
     {
+        foreach (var c in copies) if (!c.HasExited) c.Kill();
         Engine.Reset();
         server.Stop();
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
@@ -54,7 +56,10 @@ public class NetworkGameTests : IDisposable
         };
         info.Environment["GAME_SERVER_URL"] = url;
         info.Environment["PLAYERPREFS_FILE"] = TempFile();
+        // With this seed a hosting copy deals itself the opening, so the joined copy has the first turn.
+        info.Environment["GAME_SEED"] = "2";
         var copy = Process.Start(info);
+        copies.Add(copy);
         foreach (var a in actions) copy.StandardInput.WriteLine(a);
         copy.StandardInput.Close();
         return copy;
@@ -116,6 +121,24 @@ public class NetworkGameTests : IDisposable
         Assert.True(controller.networkError.activeSelf);
         Assert.False(Network.isServer);
         Assert.Empty(Engine.Errors);
+    }
+
+    [Fact]
+    public void AJoinedCopyThatCanNeitherDrawNorMovePassesTheTurnToTheHost()
+    {
+        StartCopy("wait 1", "click StartNetwork", "type PlayerName Alice", "slide slider 1", "click buttonCreateGame", "wait 60");
+        var t = new TestHost { Limit = 30 };
+        Assert.True(t.RunUntil(() => Secure("InternalUserId") != ""));
+        Assert.True(t.RunUntil(() => t.Host.Find<Button>("Alice") != null, "click StartNetwork", "type PlayerName Bob"));
+        Assert.True(t.RunUntil(() => Engine.LoadedLevel == 3 && SoloGameTests.Controller().boardTiles != null && SoloGameTests.TilesOnBoard() == 1, "click Alice"));
+        var game = SoloGameTests.Game();
+        Assert.True(t.RunUntil(() => game.CurrentPlayer != null && game.CurrentPlayer.Name == "Bob"));
+
+        // No tile in hand and none left to draw on this copy: no move, no draw.
+        game.GetHumanPlayer().ClearAllTiles();
+        var pile = (List<TilesController>)typeof(GameBase).GetField("tilesControllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+        foreach (var tile in pile) tile.gameObject.SetActive(true);
+        Assert.True(t.RunUntil(() => game.CurrentPlayer.Name == "Alice", "click DrawPlayerTile"));
     }
 
     private void RegisterHost(string gameType, string gameName, int port, int connected, int limit)
