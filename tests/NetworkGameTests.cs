@@ -25,7 +25,7 @@ public class NetworkGameTests : IDisposable
         url = "http://127.0.0.1:" + port;
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", url);
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", TempFile());
-        typeof(StartSceneController).GetField("sendStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+        WebTests.SendStart(true);
     }
 
     public void Dispose()
@@ -35,7 +35,7 @@ public class NetworkGameTests : IDisposable
         server.Stop();
         Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
         Environment.SetEnvironmentVariable("PLAYERPREFS_FILE", null);
-        typeof(StartSceneController).GetField("sendStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        WebTests.SendStart(false);
         foreach (var f in files) File.Delete(f);
     }
 
@@ -65,16 +65,11 @@ public class NetworkGameTests : IDisposable
         return copy;
     }
 
-    private static string Secure(string key)
-    {
-        return SecurePlayerPrefs.GetString(key, SecurePlayerPrefs.passwordDefault);
-    }
-
     [Fact]
     public void HostAndJoinPlayTheSameGame()
     {
         var host = new TestHost { Limit = 30 };
-        Assert.True(host.RunUntil(() => Secure("InternalUserId") != ""));
+        Assert.True(host.RunUntil(() => WebTests.Secure("InternalUserId") != ""));
         host.Run("click StartNetwork", "type PlayerName Alice", "slide slider 1", "toggle toggleShowPossibleTiles on", "click buttonCreateGame");
         Assert.True(host.RunUntil(() => server.Requests.Any(r => r.StartsWith("registerhost.php"))));
 
@@ -128,7 +123,7 @@ public class NetworkGameTests : IDisposable
     {
         StartCopy("wait 1", "click StartNetwork", "type PlayerName Alice", "slide slider 1", "click buttonCreateGame", "wait 60");
         var t = new TestHost { Limit = 30 };
-        Assert.True(t.RunUntil(() => Secure("InternalUserId") != ""));
+        Assert.True(t.RunUntil(() => WebTests.Secure("InternalUserId") != ""));
         Assert.True(t.RunUntil(() => t.Host.Find<Button>("Alice") != null, "click StartNetwork", "type PlayerName Bob"));
         Assert.True(t.RunUntil(() => Engine.LoadedLevel == 3 && SoloGameTests.Controller().boardTiles != null && SoloGameTests.TilesOnBoard() == 1, "click Alice"));
         var game = SoloGameTests.Game();
@@ -156,8 +151,8 @@ public class NetworkGameTests : IDisposable
     public void ServerListShowsTheOpenGamesOfTheGameTypeWithTheirRules()
     {
         var t = new TestHost();
-        Assert.True(t.RunUntil(() => Secure("InternalUserId") != ""));
-        string own = Secure("InternalUserId");
+        Assert.True(t.RunUntil(() => WebTests.Secure("InternalUserId") != ""));
+        string own = WebTests.Secure("InternalUserId");
         int closedPort = WebTests.FreePort();
         RegisterHost(SceneBuilder.GameType, "9|Carol|3|300|1|1|0", closedPort, 1, 3);
         RegisterHost(SceneBuilder.GameType, own + "|Me|2|400|0|0|1", 25002, 1, 2);

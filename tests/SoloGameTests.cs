@@ -249,8 +249,8 @@ public class SoloGameTests
         var best = game.Players.Where(p => !p.Human).Max(p => p.Score);
         bool humanWon = human.Score > best;
         string result = t.Host.Find<Text>("Result").text;
-        string won = SecurePlayerPrefs.GetString("GamesWon", SecurePlayerPrefs.passwordDefault);
-        string lost = SecurePlayerPrefs.GetString("GamesLost", SecurePlayerPrefs.passwordDefault);
+        string won = WebTests.Secure("GamesWon");
+        string lost = WebTests.Secure("GamesLost");
         if (human.Score > best) Assert.Equal(("Congratulations you won!", "1", ""), (result, won, lost));
         if (human.Score < best) Assert.Equal(("Come on, next time you'll win", "", "1"), (result, won, lost));
         Assert.True(game.Players.Max(p => p.Score) >= 200);

@@ -48,12 +48,12 @@ public class WebTests : IDisposable
     }
 
     /// <summary>The Start scene reports once per run; a new run is a fresh process, so the flag is set again.</summary>
-    private static void SendStart(bool value)
+    internal static void SendStart(bool value)
     {
         typeof(StartSceneController).GetField("sendStart", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
     }
 
-    private static string Secure(string key)
+    internal static string Secure(string key)
     {
         return SecurePlayerPrefs.GetString(key, SecurePlayerPrefs.passwordDefault);
     }
