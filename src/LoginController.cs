@@ -9,7 +9,7 @@ public class LoginController : MonoBehaviour {
 	public Text textStatus;
     public Toggle keepLogon;
     
-    private string URL = "http://www.game-login.example/trimos/login.php";
+    private string URL = "https://www.game-login.example/trimos/login.php";
 
     public void Start()
     {
@@ -54,6 +54,7 @@ public class LoginController : MonoBehaviour {
         {
             Debug.Log(w.error);
             textStatus.text = w.error;
+            w.Dispose();
         }
         else
         {       

@@ -291,11 +291,12 @@ public class StartSceneController : MonoBehaviour
         form.AddField("Played", played);
         form.AddField("Won", won);
         form.AddField("Lost", lost);
-        WWW w = new WWW("http://www.tile-game-stats.example/trimos/start.php", form);
+        WWW w = new WWW("https://www.tile-game-stats.example/trimos/start.php", form);
         yield return w;
         if (w.error != null)
         {
             Debug.Log(w.error + "\r\n");
+            w.Dispose();
         }
         else
         {

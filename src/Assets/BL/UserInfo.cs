@@ -4,7 +4,7 @@ namespace Assets.BL
 {
 	public static class UserInfo
 	{
-		public const string ServerUrl = "http://www.game-server.example/trimos/";
+		public const string ServerUrl = "https://www.game-server.example/trimos/";
 
 		/// <summary>
 		/// Filled outside the shown code and read and emptied by GameServer.Start.
