@@ -29,6 +29,8 @@ public class RegistrationController : MonoBehaviour
         if (w.error != null)
         {
             Debug.Log(w.error);
+            textStatus.text = w.error;
+            w.Dispose();
         }
         else
         {

@@ -108,6 +108,11 @@ public class WebTests : IDisposable
         empty.Run("wait 1");
         Assert.Equal(requests, server.Requests.Count);
         Assert.Equal(5, Engine.LoadedLevel);
+
+        Environment.SetEnvironmentVariable("GAME_SERVER_URL", "http://127.0.0.1:" + FreePort());
+        var down = Register("carl", "Carl");
+        Assert.True(down.RunUntil(() => down.Host.Find<Text>("textStatus").text != "du wirst registriert..."));
+        Assert.Contains(down.Host.Find<Text>("textStatus").text, down.Output.ToString());
     }
 
     [Fact]
