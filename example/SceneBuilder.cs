@@ -200,7 +200,7 @@ public static class SceneBuilder
             item.AddComponent<Button>();
             Ui("Text", item.transform).AddComponent<Text>();
             foreach (var icon in new[] { "Icon200", "Icon300", "Icon400", "IconDrawRestriction", "IconShowPossibleTiles", "IconHideImpossibleTiles" })
-                Ui(icon, item.transform);
+                Ui(icon, item.transform).SetActive(false);
             return item;
         });
     }

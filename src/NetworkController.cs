@@ -218,6 +218,7 @@ public class NetworkController : MonoBehaviour
                 var hostname = hosts[i].guid;
                 button.interactable = (!hoststrings[0].Equals(id));
                 button.onClick.AddListener(delegate { OnButtonClick(hostname, gameName, hostcomment); });
+                if (hoststrings.Length < 7) continue;
 
                 buttonGo.transform.GetChild(1).gameObject.SetActive(hoststrings[3].Equals("200"));
                 buttonGo.transform.GetChild(2).gameObject.SetActive(hoststrings[3].Equals("300"));

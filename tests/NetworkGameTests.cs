@@ -154,6 +154,7 @@ public class NetworkGameTests : IDisposable
         Assert.True(t.RunUntil(() => WebTests.Secure("InternalUserId") != ""));
         string own = WebTests.Secure("InternalUserId");
         int closedPort = WebTests.FreePort();
+        RegisterHost(SceneBuilder.GameType, "6|Dave|2|0|0|0", 25005, 1, 2);
         RegisterHost(SceneBuilder.GameType, "9|Carol|3|300|1|1|0", closedPort, 1, 3);
         RegisterHost(SceneBuilder.GameType, own + "|Me|2|400|0|0|1", 25002, 1, 2);
         RegisterHost(SceneBuilder.GameType, "8|Full|2|200|0|0|0", 25003, 2, 2);
@@ -163,12 +164,14 @@ public class NetworkGameTests : IDisposable
         var profile = UnityEngine.Object.FindObjectOfType<PHPMasterServerConnect>();
         Assert.True(t.RunUntil(() => profile.PollHostList() != null && t.Host.Find<Button>("Carol") != null));
 
-        Assert.Equal(new[] { "Carol", "Full", "Me" }, profile.PollHostList().Select(h => h.gameName.Split('|')[1]).OrderBy(n => n));
+        Assert.Equal(new[] { "Carol", "Dave", "Full", "Me" }, profile.PollHostList().Select(h => h.gameName.Split('|')[1]).OrderBy(n => n));
         Assert.Equal(new[] { "127.0.0.1" }, profile.PollHostList().First(h => h.gameName.Contains("Carol")).ip);
         string shown = t.Run("show");
         Assert.Contains("button ServerItem(Clone) \"Carol  player: 1/3\" [Icon300, IconDrawRestriction, IconHideImpossibleTiles]", shown);
         Assert.Contains("button ServerItem(Clone) \"Me  player: 1/2\" (can't be clicked) [Icon400, IconShowPossibleTiles]", shown);
         Assert.DoesNotContain("Full", shown);
+        Assert.Contains("button ServerItem(Clone) \"Dave  player: 1/2\"", shown);
+        Assert.Empty(Engine.Errors);
 
         Assert.True(t.RunUntil(() => t.Output.ToString().Contains("FailedToConnecet"), "click Carol"));
         Assert.Equal((1, 1, 0, 1, 0), (PlayerPrefs.GetInt("DrawRestrictionRPC"), PlayerPrefs.GetInt("HideImpossibleTilesRPC"),
