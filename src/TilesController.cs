@@ -144,8 +144,7 @@ public class TilesController : MonoBehaviour
 
     private void HandleTriggerExit_GameTile(Collider2D other)
     {
-        // Compares a GameObject with a BoardTile component, so the two are never equal here.
-        if (other.gameObject.Equals(currentGameTile))
+        if (GetBoardTile(other) == currentGameTile)
         {
             currentGameTile = null;
         }

@@ -156,6 +156,20 @@ public class SoloGameTests
         Assert.Equal(slot, stray.transform.position);
         Assert.Equal(0, Controller().boardTiles.First(b => b.Row == 0 && b.Column == 0).transform.childCount);
 
+        // Over a cell it fits and on to an empty place: the tile goes back to the hand.
+        var cell = Controller().boardTiles.First(b => b.gameObject.activeSelf && b.transform.childCount == 0 && Hand().Any(x => game.isGameTilePlayable(b, x, true)));
+        var fitting = Hand().First(x => game.isGameTilePlayable(cell, x, true));
+        Input.mousePosition = fitting.transform.position;
+        fitting.gameObject.SendMessage("OnMouseDown");
+        Input.mousePosition = cell.transform.position;
+        t.Frames(2);
+        Input.mousePosition = new Vector3(-500, 500, 0);
+        t.Frames(2);
+        fitting.gameObject.SendMessage("OnMouseUp");
+        t.Frames(1);
+        Assert.Contains(fitting, Hand());
+        Assert.Equal(0, cell.transform.childCount);
+
         int score = human.Score, tiles = human.GetTilesCount();
         var placed = TryPlace(t);
         Assert.NotNull(placed);
